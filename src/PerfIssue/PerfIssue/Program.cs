@@ -92,10 +92,10 @@ namespace PerformanceIssue
                         picture.Height = 130;
 
                         picutreIndex = picutreIndex + 9;
-                        worksheet.Range[picutreIndex, 3].Text = "Aufstellung Fahrten am Alpental Eiskanal Nordhang ";
-                        worksheet.Range[picutreIndex, 3].CellStyle = headerStyleBold;
+                        worksheet.Range[picutreIndex, 2].Text = "Aufstellung Fahrten am Alpental Eiskanal Nordhang ";
+                        worksheet.Range[picutreIndex, 2].CellStyle = headerStyleBold;
 
-                        worksheet.Range[picutreIndex, 3].CellStyle.WrapText = true;
+                        worksheet.Range[picutreIndex, 2].CellStyle.WrapText = true;
                         worksheet.Range["B" + picutreIndex + ":C" + picutreIndex].Merge();
                         worksheet.Range[picutreIndex, 4].Text = "2019";
                         worksheet.Range[picutreIndex, 4].CellStyle = headerStyleBold;
