@@ -58,7 +58,7 @@ namespace PerfIssue.Tests
 
             Assert.EndsWith("_All.xlsx", name);
             Assert.Equal("Report Data", sheet.Name);
-            Assert.Equal(new[] { Title, Title }, sheet.Column(2).CellsUsed(c => c.GetString() == Title).Select(c => c.GetString()));
+            Assert.Equal(2, sheet.Column(2).CellsUsed(c => c.GetString() == Title).Count());
             Assert.Equal("Adler", sheet.Cell(12, 3).GetString());
             Assert.Equal(new[] { "Adler", "Zeller" }, sheet.Column(3).CellsUsed(c => c.CellLeft().GetString() == "Athlet:").Select(c => c.GetString()));
             Assert.Equal(new double[] { 3, 8 }, NumbersBeside(sheet, "Total"));
