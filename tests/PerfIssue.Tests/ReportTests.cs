@@ -75,10 +75,12 @@ namespace PerfIssue.Tests
         [Fact]
         public void OneAthleteNamesTheFileAfterThePilot()
         {
-            var (name, sheet) = Run(Event("1", "Adler", "Skeleton", "Training", "Verein", 3));
+            var (name, sheet) = Run(Event("1", "Adler", "Skeleton", "Training", "Verein", 3), Event("1", "Adler", "Skeleton", "Lehrgang", null, 2));
 
             Assert.EndsWith("_Adler.xlsx", name);
             Assert.Equal("Adler", sheet.Cell(12, 3).GetString());
+            // An event without an invoicing is neither a test run nor unbilled.
+            Assert.Equal(new double[] { 5 }, NumbersBeside(sheet, "Verrechenbar"));
         }
 
         [Fact]

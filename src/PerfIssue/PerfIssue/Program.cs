@@ -169,7 +169,7 @@ namespace PerformanceIssue
                                             picutreIndex++;
                                             totalInvoicesCount = totalInvoicesCount + record.RunsCount;
 
-                                            if (!(invoice.Equals("Testfahrt") || invoice.Equals("Keine verrechnung")))
+                                            if (!(invoice == "Testfahrt" || invoice == "Keine verrechnung"))
                                             {
                                                 invoicesCount = invoicesCount + record.RunsCount;
                                             }
