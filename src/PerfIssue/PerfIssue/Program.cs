@@ -53,7 +53,7 @@ namespace PerformanceIssue
                 {
                     //Create workbook, add worksheet
                     workbook = application.Workbooks.Create(new string[] { "Report Data" });
-                    int picutreIndex = 1;
+                    int rowIndex = 1;
 
                     //Accessing front worksheet in the collection
                     worksheet = workbook.ActiveSheet;
@@ -87,64 +87,64 @@ namespace PerformanceIssue
                         List<string> eventNames = events.Where(x => x.PersonId == person).Select(x => x.Title).Distinct().ToList();
                         List<string> invoices = events.Where(x => x.PersonId == person).Select(x => x.Invoicing).Distinct().ToList();
 
-                        IPictureShape picture = (IPictureShape)worksheet.Pictures.AddPicture(picutreIndex, 1, @"../GARNENOExcelLogo.jpg");
+                        IPictureShape picture = (IPictureShape)worksheet.Pictures.AddPicture(rowIndex, 1, @"../GARNENOExcelLogo.jpg");
                         picture.Width = 325;
                         picture.Height = 130;
 
-                        picutreIndex = picutreIndex + 9;
-                        worksheet.Range[picutreIndex, 2].Text = "Aufstellung Fahrten am Alpental Eiskanal Nordhang ";
-                        worksheet.Range[picutreIndex, 2].CellStyle = headerStyleBold;
+                        rowIndex = rowIndex + 9;
+                        worksheet.Range[rowIndex, 2].Text = "Aufstellung Fahrten am Alpental Eiskanal Nordhang ";
+                        worksheet.Range[rowIndex, 2].CellStyle = headerStyleBold;
 
-                        worksheet.Range[picutreIndex, 2].CellStyle.WrapText = true;
-                        worksheet.Range["B" + picutreIndex + ":C" + picutreIndex].Merge();
-                        worksheet.Range[picutreIndex, 4].Text = "2019";
-                        worksheet.Range[picutreIndex, 4].CellStyle = headerStyleBold;
+                        worksheet.Range[rowIndex, 2].CellStyle.WrapText = true;
+                        worksheet.Range["B" + rowIndex + ":C" + rowIndex].Merge();
+                        worksheet.Range[rowIndex, 4].Text = "2019";
+                        worksheet.Range[rowIndex, 4].CellStyle = headerStyleBold;
 
-                        worksheet.Range[picutreIndex, 4].CellStyle.WrapText = true;
-                        worksheet.Range[picutreIndex, 2].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 3].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        picutreIndex = picutreIndex + 2;
+                        worksheet.Range[rowIndex, 4].CellStyle.WrapText = true;
+                        worksheet.Range[rowIndex, 2].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 3].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        rowIndex = rowIndex + 2;
 
                         var personInfo = events.Where(x => x.PersonId == person).ToList().FirstOrDefault();
 
-                        worksheet.Range[picutreIndex, 2].Text = "Athlet:";
-                        worksheet.Range[picutreIndex, 2].CellStyle = headerStyleBold;
-                        worksheet.Range[picutreIndex, 2].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 2].Text = "Athlet:";
+                        worksheet.Range[rowIndex, 2].CellStyle = headerStyleBold;
+                        worksheet.Range[rowIndex, 2].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
 
 
-                        worksheet.Range[picutreIndex, 3].Text = personInfo.Pilot;
-                        worksheet.Range[picutreIndex, 3].CellStyle = headerStyleBold;
-                        worksheet.Range[picutreIndex, 3].CellStyle.WrapText = true;
-                        worksheet.Range[picutreIndex, 3].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 3].Text = personInfo.Pilot;
+                        worksheet.Range[rowIndex, 3].CellStyle = headerStyleBold;
+                        worksheet.Range[rowIndex, 3].CellStyle.WrapText = true;
+                        worksheet.Range[rowIndex, 3].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
 
-                        picutreIndex = picutreIndex + 2;
+                        rowIndex = rowIndex + 2;
 
-                        worksheet.Range[picutreIndex, 3].Text = "Veranstaltung";
-                        worksheet.Range[picutreIndex, 4].Text = "Verrechnung";
-                        worksheet.Range[picutreIndex, 5].Text = "Fahrten";
+                        worksheet.Range[rowIndex, 3].Text = "Veranstaltung";
+                        worksheet.Range[rowIndex, 4].Text = "Verrechnung";
+                        worksheet.Range[rowIndex, 5].Text = "Fahrten";
 
 
-                        worksheet.Range[picutreIndex, 3].CellStyle = headerStyleBold;
-                        worksheet.Range[picutreIndex, 4].CellStyle = headerStyleBold;
-                        worksheet.Range[picutreIndex, 5].CellStyle = headerStyleBold;
-                        worksheet.Range[picutreIndex, 5].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
-                        worksheet.Range[picutreIndex, 3].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
-                        worksheet.Range[picutreIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 3].CellStyle = headerStyleBold;
+                        worksheet.Range[rowIndex, 4].CellStyle = headerStyleBold;
+                        worksheet.Range[rowIndex, 5].CellStyle = headerStyleBold;
+                        worksheet.Range[rowIndex, 5].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
+                        worksheet.Range[rowIndex, 3].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
+                        worksheet.Range[rowIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
 
-                        picutreIndex = picutreIndex + 2;
+                        rowIndex = rowIndex + 2;
                         foreach (string discipline in disciplines)
                         {
                             var records = events.Where(x => x.PersonId == person && x.Disziplin == discipline).ToList();
                             if (records != null)
                             {
-                                worksheet.Range[picutreIndex, 3].Text = discipline;
-                                worksheet.Range[picutreIndex, 3].CellStyle = headerStyleBold;
-                                picutreIndex++;
+                                worksheet.Range[rowIndex, 3].Text = discipline;
+                                worksheet.Range[rowIndex, 3].CellStyle = headerStyleBold;
+                                rowIndex++;
                                 int invoicesCount = 0;
                                 int totalInvoicesCount = 0;
                                 foreach (string invoice in invoices)
@@ -156,17 +156,17 @@ namespace PerformanceIssue
                                         foreach (var record in invoientrecords)
                                         {
 
-                                            worksheet.Range[picutreIndex, 3].Text = record.Title;
-                                            worksheet.Range[picutreIndex, 3].CellStyle = headerStyle;
-                                            worksheet.Range[picutreIndex, 3].CellStyle.WrapText = true;
+                                            worksheet.Range[rowIndex, 3].Text = record.Title;
+                                            worksheet.Range[rowIndex, 3].CellStyle = headerStyle;
+                                            worksheet.Range[rowIndex, 3].CellStyle.WrapText = true;
 
-                                            worksheet.Range[picutreIndex, 4].Text = invoice;
-                                            worksheet.Range[picutreIndex, 4].CellStyle = headerStyle;
+                                            worksheet.Range[rowIndex, 4].Text = invoice;
+                                            worksheet.Range[rowIndex, 4].CellStyle = headerStyle;
 
-                                            worksheet.Range[picutreIndex, 5].Number = record.RunsCount;
-                                            worksheet.Range[picutreIndex, 5].CellStyle = headerStyle;
-                                            worksheet.Range[picutreIndex, 5].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
-                                            picutreIndex++;
+                                            worksheet.Range[rowIndex, 5].Number = record.RunsCount;
+                                            worksheet.Range[rowIndex, 5].CellStyle = headerStyle;
+                                            worksheet.Range[rowIndex, 5].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
+                                            rowIndex++;
                                             totalInvoicesCount = totalInvoicesCount + record.RunsCount;
 
                                             if (!(invoice == "Testfahrt" || invoice == "Keine verrechnung"))
@@ -179,32 +179,32 @@ namespace PerformanceIssue
 
                                 }
 
-                                worksheet.Range[picutreIndex, 4].Text = "Total";
-                                worksheet.Range[picutreIndex, 5].Number = totalInvoicesCount;
-                                worksheet.Range[picutreIndex, 4].CellStyle = headerStyleBold;
-                                worksheet.Range[picutreIndex, 5].CellStyle = headerStyleBold;
-                                worksheet.Range[picutreIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeTop].LineStyle = ExcelLineStyle.Thin;
-                                worksheet.Range[picutreIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeTop].LineStyle = ExcelLineStyle.Thin;
+                                worksheet.Range[rowIndex, 4].Text = "Total";
+                                worksheet.Range[rowIndex, 5].Number = totalInvoicesCount;
+                                worksheet.Range[rowIndex, 4].CellStyle = headerStyleBold;
+                                worksheet.Range[rowIndex, 5].CellStyle = headerStyleBold;
+                                worksheet.Range[rowIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeTop].LineStyle = ExcelLineStyle.Thin;
+                                worksheet.Range[rowIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeTop].LineStyle = ExcelLineStyle.Thin;
 
-                                picutreIndex++;
+                                rowIndex++;
 
-                                worksheet.Range[picutreIndex, 4].Text = "Verrechenbar";
-                                worksheet.Range[picutreIndex, 5].Number = invoicesCount;
-                                worksheet.Range[picutreIndex, 4].CellStyle = headerStyleBold;
-                                worksheet.Range[picutreIndex, 5].CellStyle = headerStyleBold;
-                                picutreIndex++;
+                                worksheet.Range[rowIndex, 4].Text = "Verrechenbar";
+                                worksheet.Range[rowIndex, 5].Number = invoicesCount;
+                                worksheet.Range[rowIndex, 4].CellStyle = headerStyleBold;
+                                worksheet.Range[rowIndex, 5].CellStyle = headerStyleBold;
+                                rowIndex++;
                             }
                             else
                             {
-                                worksheet.Range[picutreIndex, 3].Text = "No Records Found";
-                                worksheet.Range[picutreIndex, 3].CellStyle = headerStyleBold;
-                                picutreIndex++;
+                                worksheet.Range[rowIndex, 3].Text = "No Records Found";
+                                worksheet.Range[rowIndex, 3].CellStyle = headerStyleBold;
+                                rowIndex++;
                             }
-                            picutreIndex = picutreIndex + 2;
+                            rowIndex = rowIndex + 2;
                         }
 
                         //adding page break
-                        worksheet.HPageBreaks.Add(worksheet.Range["A" + picutreIndex]);
+                        worksheet.HPageBreaks.Add(worksheet.Range["A" + rowIndex]);
 
                     }
 
