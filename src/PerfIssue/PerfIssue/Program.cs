@@ -145,15 +145,15 @@ namespace PerformanceIssue
                                 worksheet.Range[rowIndex, 3].Text = discipline;
                                 worksheet.Range[rowIndex, 3].CellStyle = headerStyleBold;
                                 rowIndex++;
-                                int invoicesCount = 0;
-                                int totalInvoicesCount = 0;
+                                int billableRunsCount = 0;
+                                int totalRunsCount = 0;
                                 foreach (string invoice in invoices)
                                 {
-                                    var invoientrecords = events.Where(p => p.PersonId == person && p.Disziplin == discipline && p.Invoicing == invoice).ToList();
+                                    var invoiceRecords = events.Where(p => p.PersonId == person && p.Disziplin == discipline && p.Invoicing == invoice).ToList();
 
-                                    if (invoientrecords != null)
+                                    if (invoiceRecords != null)
                                     {
-                                        foreach (var record in invoientrecords)
+                                        foreach (var record in invoiceRecords)
                                         {
 
                                             worksheet.Range[rowIndex, 3].Text = record.Title;
@@ -167,11 +167,11 @@ namespace PerformanceIssue
                                             worksheet.Range[rowIndex, 5].CellStyle = headerStyle;
                                             worksheet.Range[rowIndex, 5].CellStyle.HorizontalAlignment = ExcelHAlign.HAlignRight;
                                             rowIndex++;
-                                            totalInvoicesCount = totalInvoicesCount + record.RunsCount;
+                                            totalRunsCount = totalRunsCount + record.RunsCount;
 
                                             if (!(invoice == "Testfahrt" || invoice == "Keine verrechnung"))
                                             {
-                                                invoicesCount = invoicesCount + record.RunsCount;
+                                                billableRunsCount = billableRunsCount + record.RunsCount;
                                             }
 
                                         }
@@ -180,7 +180,7 @@ namespace PerformanceIssue
                                 }
 
                                 worksheet.Range[rowIndex, 4].Text = "Total";
-                                worksheet.Range[rowIndex, 5].Number = totalInvoicesCount;
+                                worksheet.Range[rowIndex, 5].Number = totalRunsCount;
                                 worksheet.Range[rowIndex, 4].CellStyle = headerStyleBold;
                                 worksheet.Range[rowIndex, 5].CellStyle = headerStyleBold;
                                 worksheet.Range[rowIndex, 4].CellStyle.Borders[ExcelBordersIndex.EdgeTop].LineStyle = ExcelLineStyle.Thin;
@@ -189,7 +189,7 @@ namespace PerformanceIssue
                                 rowIndex++;
 
                                 worksheet.Range[rowIndex, 4].Text = "Verrechenbar";
-                                worksheet.Range[rowIndex, 5].Number = invoicesCount;
+                                worksheet.Range[rowIndex, 5].Number = billableRunsCount;
                                 worksheet.Range[rowIndex, 4].CellStyle = headerStyleBold;
                                 worksheet.Range[rowIndex, 5].CellStyle = headerStyleBold;
                                 rowIndex++;
