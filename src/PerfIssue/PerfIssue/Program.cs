@@ -39,7 +39,7 @@ namespace PerformanceIssue
                     worksheet = workbook.ActiveSheet;
 
                     //Declaring picture variable with the type IPictureShape
-                    IPictureShape picture = (IPictureShape)worksheet.Shapes.AddPicture(@"../Content/img/GARNENOExcelLogo.jpg");
+                    IPictureShape picture = worksheet.Shapes.AddPicture(@"../Content/img/GARNENOExcelLogo.jpg");
                     //Setting the width for the picture.
                     picture.Width = 300;
                     picture.Height = 130;
@@ -87,7 +87,7 @@ namespace PerformanceIssue
                         List<string> eventNames = events.Where(x => x.PersonId == person).Select(x => x.Title).Distinct().ToList();
                         List<string> invoices = events.Where(x => x.PersonId == person).Select(x => x.Invoicing).Distinct().ToList();
 
-                        IPictureShape picture = (IPictureShape)worksheet.Pictures.AddPicture(rowIndex, 1, @"../GARNENOExcelLogo.jpg");
+                        IPictureShape picture = worksheet.Pictures.AddPicture(rowIndex, 1, @"../GARNENOExcelLogo.jpg");
                         picture.Width = 325;
                         picture.Height = 130;
 
@@ -107,7 +107,7 @@ namespace PerformanceIssue
                         worksheet.Range[rowIndex, 5].CellStyle.Borders[ExcelBordersIndex.EdgeBottom].LineStyle = ExcelLineStyle.Thin;
                         rowIndex = rowIndex + 2;
 
-                        var personInfo = events.Where(x => x.PersonId == person).ToList().FirstOrDefault();
+                        var personInfo = events.Where(x => x.PersonId == person).FirstOrDefault();
 
                         worksheet.Range[rowIndex, 2].Text = "Athlet:";
                         worksheet.Range[rowIndex, 2].CellStyle = headerStyleBold;
